@@ -1,0 +1,81 @@
+using System;
+using Microsoft.EnterpriseManagement.Configuration;
+using Microsoft.EnterpriseManagement.Monitoring;
+using NagiosService.Properties;
+using Microsoft.EnterpriseManagement.ConnectorFramework;
+
+namespace NagiosService
+{
+    class Transformer
+    {
+        public NagiosAlert transform(ConnectorMonitoringAlert alert)
+        {
+            NagiosAlert nAlert = new NagiosAlert();
+            nAlert.Service = global::NagiosService.Properties.Settings.Default.NagiosSCOMService;
+
+            String host = alert.MonitoringObjectPath;
+            nAlert.Text = alert.Name;
+
+            nAlert.State = NagiosAlert.OK;
+
+            switch (alert.Severity)
+            {
+                case ManagementPackAlertSeverity.Error:
+                    nAlert.State = global::NagiosService.NagiosAlert.ERROR;
+                    break;
+                case ManagementPackAlertSeverity.Warning:
+                    nAlert.State = global::NagiosService.NagiosAlert.WARNING;
+                    break;
+                case ManagementPackAlertSeverity.Information:
+                    nAlert.State = global::NagiosService.NagiosAlert.OK;
+                    break;
+                default:
+                    nAlert.State = global::NagiosService.NagiosAlert.UNKNOWN;
+                    break;
+            }
+
+            Console.WriteLine("ObjectFullName: " + alert.MonitoringObjectFullName);
+            Console.WriteLine("ObjectPath: " + alert.MonitoringObjectPath);
+            Console.WriteLine("ObjectName: " + alert.MonitoringObjectName);
+            Console.WriteLine("ResolutionState: " + alert.ResolutionState);
+
+            if (host == null)
+            {
+                host = "";
+            }
+
+            // try to guess the hostname in fqdn format
+            if (host.Contains(@"\"))
+            {
+                host = host.Split(new char[] { '\\' })[0].ToLower();
+            }
+            else if (host.Contains(";"))
+            {
+                host = host.Split(new char[] { ';' })[0].ToLower();
+            }
+
+            // use fullname instead of path, if path empty or AgentWatchersGroup (mscom)
+            if (host.Equals("") || (host.Equals("microsoft.systemcenter.agentwatchersgroup")))
+            {
+                host = alert.MonitoringObjectFullName;
+            }
+
+            nAlert.Host = host;
+
+            // check if alert is closed, if yes set state of alert to OK.
+            byte resState = alert.ResolutionState;
+
+            if (resState.ToString().Equals("255"))
+            {
+                Console.WriteLine("Alert closed: " + alert.ResolutionState.ToString());
+                nAlert.State = NagiosAlert.OK;
+                nAlert.Text = global::NagiosService.Properties.Settings.Default.NagiosOKMessage;
+            }
+
+            new Processor().process(alert, ref nAlert);
+
+            return nAlert;
+        }
+
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using NagiosService.Properties;
+
+namespace NagiosService
+{
+    class NagiosAdapter
+    {
+        TraceSwitch _DebugLevel = new TraceSwitch("DebugLevel", "The Output level of tracing");
+
+        public static String getConfig()
+        {
+            return String.Format("NagiosHost: {0}:{1}, NagiosHost1: {2}:{3}, NagiosHost2: {4}:{5}, ncsaPath: {6}, ncsaConfigFile: {7}",
+                global::NagiosService.Properties.Settings.Default.NagiosHost, global::NagiosService.Properties.Settings.Default.NagiosPort,
+                global::NagiosService.Properties.Settings.Default.NagiosHost1, global::NagiosService.Properties.Settings.Default.NagiosPort1,
+                global::NagiosService.Properties.Settings.Default.NagiosHost2, global::NagiosService.Properties.Settings.Default.NagiosPort2,
+                global::NagiosService.Properties.Settings.Default.ncsaPath, global::NagiosService.Properties.Settings.Default.ncsaConfigFile);
+        }
+
+        // service check result as send_nsca reads it: host, service, state and text separated by tabs
+        public String getNagiosLine(NagiosAlert alert)
+        {
+            return String.Format("{0}\t{1}\t{2}\t{3}\n", alert.Host, alert.Service, alert.State, alert.Text);
+        }
+
+        public void sendToNagios(String line)
+        {
+            sendToNagios(line, global::NagiosService.Properties.Settings.Default.NagiosHost, global::NagiosService.Properties.Settings.Default.NagiosPort);
+
+            if (global::NagiosService.Properties.Settings.Default.NagiosHost1.Length > 0)
+            {
+                sendToNagios(line, global::NagiosService.Properties.Settings.Default.NagiosHost1, global::NagiosService.Properties.Settings.Default.NagiosPort1);
+            }
+            if (global::NagiosService.Properties.Settings.Default.NagiosHost2.Length > 0)
+            {
+                sendToNagios(line, global::NagiosService.Properties.Settings.Default.NagiosHost2, global::NagiosService.Properties.Settings.Default.NagiosPort2);
+            }
+        }
+
+        private void sendToNagios(String line, String host, int port)
+        {
+            Process ncsa = new Process();
+            ncsa.StartInfo.FileName = global::NagiosService.Properties.Settings.Default.ncsaPath;
+            ncsa.StartInfo.Arguments = String.Format("-H {0} -p {1} -c {2}", host, port, global::NagiosService.Properties.Settings.Default.ncsaConfigFile);
+            ncsa.StartInfo.UseShellExecute = false;
+            ncsa.StartInfo.RedirectStandardInput = true;
+            ncsa.Start();
+
+            ncsa.StandardInput.Write(line);
+            ncsa.StandardInput.Close();
+            ncsa.WaitForExit();
+
+            Trace.WriteLineIf(_DebugLevel.TraceVerbose, String.Format("{0}: {1} {2} exited with {3} for: {4}",
+                DateTime.Now, ncsa.StartInfo.FileName, ncsa.StartInfo.Arguments, ncsa.ExitCode, line.TrimEnd()));
+        }
+    }
+}

@@ -33,6 +33,7 @@ namespace NagiosService
             String results = nsca.waitFor("db01;p_scom;1;Slow queries");
             Assert.Equal("PROCESS_SERVICE_CHECK_RESULT;web01.example.com;p_scom;2;Site down\nPROCESS_SERVICE_CHECK_RESULT;db01;p_scom;1;Slow queries", results);
             Assert.Equal(0, scom.checkEvents());
+            Assert.Equal(2, scom.getResendQueueSize());
 
             raise(web, "Error", "255", @"WEB01.example.com\IIS", "WEB01.example.com", "Site down");
             Assert.Equal(1, scom.checkEvents());

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Microsoft.EnterpriseManagement.Common;
 using Microsoft.EnterpriseManagement.Configuration;
 using Microsoft.EnterpriseManagement.Monitoring;
@@ -136,7 +137,7 @@ namespace Microsoft.EnterpriseManagement.ConnectorFramework
             List<String[]> rows = StandInStore.read("alerts");
             foreach (ConnectorMonitoringAlert alert in alerts)
             {
-                rows.Remove(rows.Find(row => String.Join("\t", row) == String.Join("\t", alert.row)));
+                rows.Remove(rows.Find(row => row.SequenceEqual(alert.row)));
             }
             StandInStore.write("alerts", rows);
         }

@@ -13,12 +13,12 @@ namespace Microsoft.EnterpriseManagement
     {
         public ManagementGroup(String serverName)
         {
-            StandInStore.file("");
+            Directory.CreateDirectory(StandInStore.folder());
         }
 
         public Boolean IsConnected
         {
-            get { return Directory.Exists(StandInStore.file("")); }
+            get { return Directory.Exists(StandInStore.folder()); }
         }
 
         public ConnectorFrameworkAdministration GetConnectorFrameworkAdministration()
@@ -30,23 +30,23 @@ namespace Microsoft.EnterpriseManagement
     // the files of the stand-in's folder: one row a line, its columns separated by tabs
     internal static class StandInStore
     {
-        internal static String file(String name)
+        internal static String folder()
         {
             String dir = Environment.GetEnvironmentVariable("SCOM_STANDIN_DIR");
             if (String.IsNullOrEmpty(dir))
             {
                 dir = Path.Combine(Path.GetDirectoryName(typeof(StandInStore).Assembly.Location), "scom-standin");
             }
-            Directory.CreateDirectory(dir);
-            return Path.Combine(dir, name);
+            return dir;
         }
 
         internal static List<String[]> read(String name)
         {
             List<String[]> rows = new List<String[]>();
-            if (File.Exists(file(name)))
+            String file = Path.Combine(folder(), name);
+            if (File.Exists(file))
             {
-                foreach (String line in File.ReadAllLines(file(name)))
+                foreach (String line in File.ReadAllLines(file))
                 {
                     if (line.Trim().Length > 0)
                     {
@@ -59,7 +59,7 @@ namespace Microsoft.EnterpriseManagement
 
         internal static void write(String name, List<String[]> rows)
         {
-            File.WriteAllLines(file(name), rows.ConvertAll(row => String.Join("\t", row)));
+            File.WriteAllLines(Path.Combine(folder(), name), rows.ConvertAll(row => String.Join("\t", row)));
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
 using NagiosService.Properties;
 
 namespace NagiosService
@@ -20,7 +22,13 @@ namespace NagiosService
         // service check result as send_nsca reads it: host, service, state and text separated by tabs
         public String getNagiosLine(NagiosAlert alert)
         {
-            return String.Format("{0}\t{1}\t{2}\t{3}\n", alert.Host, alert.Service, alert.State, alert.Text);
+            return String.Format("{0}\t{1}\t{2}\t{3}\n", getNagiosField(alert.Host), getNagiosField(alert.Service), alert.State, getNagiosField(alert.Text));
+        }
+
+        // a tab, line break or ETB inside a field would split the line into other fields or results
+        private static String getNagiosField(String value)
+        {
+            return Regex.Replace(value ?? "", "[\t\r\n\x17]", " ");
         }
 
         public void sendToNagios(String line)
@@ -46,8 +54,15 @@ namespace NagiosService
             ncsa.StartInfo.RedirectStandardInput = true;
             ncsa.Start();
 
-            ncsa.StandardInput.Write(line);
-            ncsa.StandardInput.Close();
+            try
+            {
+                ncsa.StandardInput.Write(line);
+                ncsa.StandardInput.Close();
+            }
+            catch (IOException)
+            {
+                // send_nsca ended before it read the line, e.g. as the server is down: its exit code is traced below
+            }
             ncsa.WaitForExit();
 
             Trace.WriteLineIf(_DebugLevel.TraceVerbose, String.Format("{0}: {1} {2} exited with {3} for: {4}",

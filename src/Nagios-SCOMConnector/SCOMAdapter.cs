@@ -122,34 +122,42 @@ namespace NagiosService
 
                     foreach (ConnectorMonitoringAlert newAlert in newAlerts)
                     {
-                        // log the recieved alerts
-                        Trace.WriteLineIf(_DebugLevel.TraceVerbose, 
-                            String.Format ("{0}: Alert Received: Path: {1}, Name: {2}, Severity: {3}, ResolutionState: {4}", DateTime.Now, newAlert.MonitoringObjectPath, newAlert.Name, newAlert.Severity, newAlert.ResolutionState));
-
-                        NagiosAlert alert = new Transformer().transform(newAlert);
-                        String nag = nagA.getNagiosLine(alert);
-
-                        // check if alert is closed, if yes remove it from the list
-                        if (newAlert.ResolutionState.ToString().Equals("255"))
+                        try
                         {
-                            if (itemsSend.Contains(newAlert.Id))
+                            // log the recieved alerts
+                            Trace.WriteLineIf(_DebugLevel.TraceVerbose, 
+                                String.Format ("{0}: Alert Received: Path: {1}, Name: {2}, Severity: {3}, ResolutionState: {4}", DateTime.Now, newAlert.MonitoringObjectPath, newAlert.Name, newAlert.Severity, newAlert.ResolutionState));
+
+                            NagiosAlert alert = new Transformer().transform(newAlert);
+                            String nag = nagA.getNagiosLine(alert);
+
+                            // check if alert is closed, if yes remove it from the list
+                            if (newAlert.ResolutionState.ToString().Equals("255"))
                             {
-                                itemsSend.Remove(newAlert.Id);
+                                if (itemsSend.Contains(newAlert.Id))
+                                {
+                                    itemsSend.Remove(newAlert.Id);
+                                }
                             }
+                            else
+                            {
+                                if (!itemsSend.Contains(newAlert.Id))
+                                {
+                                    itemsSend.Add(newAlert.Id, nag);
+                                }
+                            }
+
+                            // console print
+                            Console.WriteLine(nag);
+
+                            nagA.sendToNagios(nag);
+                            alertCounter++;
                         }
-                        else
+                        catch (Exception e)
                         {
-                            if (!itemsSend.Contains(newAlert.Id))
-                            {
-                                itemsSend.Add(newAlert.Id, nag);
-                            }
+                            // one alert that fails must not keep the rest of the acknowledged alerts from nagios
+                            Trace.WriteLineIf(_DebugLevel.TraceWarning, String.Format("{0}: Error while forwarding alert {1}: {2}.", DateTime.Now, newAlert.Id, e.Message));
                         }
-
-                        // console print
-                        Console.WriteLine(nag);
-
-                        nagA.sendToNagios(nag);
-                        alertCounter++;
                     }
                 }
                 catch (Exception e)

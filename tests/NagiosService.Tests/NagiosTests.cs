@@ -43,6 +43,16 @@ namespace NagiosService
             nsca.clear();
             scom.resendQueue();
             Assert.Equal("PROCESS_SERVICE_CHECK_RESULT;db01;p_scom;1;Slow queries", nsca.waitFor("Slow queries"));
+
+            // an alert that fails to transform keeps the others of its batch neither from nagios nor from the queue
+            String definition = Path.Combine(standIn, "process.xml");
+            File.WriteAllText(definition, @"<definition><instruction><input field=""name"" compare=""equals"">Disk full</input><output field=""state"">critical</output></instruction></definition>");
+            Settings.Default["processDefinition"] = definition;
+            raise(Guid.NewGuid().ToString(), "Error", "0", @"WEB01\IIS", "WEB01", "Disk full");
+            raise(Guid.NewGuid().ToString(), "Warning", "0", "APP01;Java", "APP01", "Heap low");
+            Assert.Equal(1, scom.checkEvents());
+            Assert.Contains("PROCESS_SERVICE_CHECK_RESULT;app01;p_scom;1;Heap low", nsca.waitFor("Heap low"));
+            Assert.Equal(2, scom.getResendQueueSize());
         }
 
         [Fact]
@@ -57,6 +67,9 @@ namespace NagiosService
 
                 Assert.Equal("PROCESS_SERVICE_CHECK_RESULT;web01;p_scom;1;Disk full", nsca.waitFor("Disk full"));
                 Assert.Equal("PROCESS_SERVICE_CHECK_RESULT;web01;p_scom;1;Disk full", second.waitFor("Disk full"));
+
+                nagios.sendToNagios(nagios.getNagiosLine(new NagiosAlert { Host = "web01", Service = "p_scom", State = 2, Text = "Disk full\ton C:\nsee the event log" }));
+                Assert.Contains("PROCESS_SERVICE_CHECK_RESULT;web01;p_scom;2;Disk full on C: see the event log", nsca.waitFor("event log"));
             }
         }
 

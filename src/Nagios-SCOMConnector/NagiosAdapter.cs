@@ -13,10 +13,10 @@ namespace NagiosService
         public static String getConfig()
         {
             return String.Format("NagiosHost: {0}:{1}, NagiosHost1: {2}:{3}, NagiosHost2: {4}:{5}, ncsaPath: {6}, ncsaConfigFile: {7}",
-                global::NagiosService.Properties.Settings.Default.NagiosHost, global::NagiosService.Properties.Settings.Default.NagiosPort,
-                global::NagiosService.Properties.Settings.Default.NagiosHost1, global::NagiosService.Properties.Settings.Default.NagiosPort1,
-                global::NagiosService.Properties.Settings.Default.NagiosHost2, global::NagiosService.Properties.Settings.Default.NagiosPort2,
-                global::NagiosService.Properties.Settings.Default.ncsaPath, global::NagiosService.Properties.Settings.Default.ncsaConfigFile);
+                Settings.Default.NagiosHost, Settings.Default.NagiosPort,
+                Settings.Default.NagiosHost1, Settings.Default.NagiosPort1,
+                Settings.Default.NagiosHost2, Settings.Default.NagiosPort2,
+                Settings.Default.ncsaPath, Settings.Default.ncsaConfigFile);
         }
 
         // service check result as send_nsca reads it: host, service, state and text separated by tabs
@@ -33,23 +33,23 @@ namespace NagiosService
 
         public void sendToNagios(String line)
         {
-            sendToNagios(line, global::NagiosService.Properties.Settings.Default.NagiosHost, global::NagiosService.Properties.Settings.Default.NagiosPort);
+            sendToNagios(line, Settings.Default.NagiosHost, Settings.Default.NagiosPort);
 
-            if (global::NagiosService.Properties.Settings.Default.NagiosHost1.Length > 0)
+            if (Settings.Default.NagiosHost1.Length > 0)
             {
-                sendToNagios(line, global::NagiosService.Properties.Settings.Default.NagiosHost1, global::NagiosService.Properties.Settings.Default.NagiosPort1);
+                sendToNagios(line, Settings.Default.NagiosHost1, Settings.Default.NagiosPort1);
             }
-            if (global::NagiosService.Properties.Settings.Default.NagiosHost2.Length > 0)
+            if (Settings.Default.NagiosHost2.Length > 0)
             {
-                sendToNagios(line, global::NagiosService.Properties.Settings.Default.NagiosHost2, global::NagiosService.Properties.Settings.Default.NagiosPort2);
+                sendToNagios(line, Settings.Default.NagiosHost2, Settings.Default.NagiosPort2);
             }
         }
 
         private void sendToNagios(String line, String host, int port)
         {
             Process ncsa = new Process();
-            ncsa.StartInfo.FileName = global::NagiosService.Properties.Settings.Default.ncsaPath;
-            ncsa.StartInfo.Arguments = String.Format("-H {0} -p {1} -c {2}", host, port, global::NagiosService.Properties.Settings.Default.ncsaConfigFile);
+            ncsa.StartInfo.FileName = Settings.Default.ncsaPath;
+            ncsa.StartInfo.Arguments = String.Format("-H {0} -p {1} -c {2}", host, port, Settings.Default.ncsaConfigFile);
             ncsa.StartInfo.UseShellExecute = false;
             ncsa.StartInfo.RedirectStandardInput = true;
             ncsa.Start();

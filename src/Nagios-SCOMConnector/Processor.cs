@@ -16,8 +16,8 @@ namespace NagiosService
         private XmlDocument getDefinition ()
         {
             // check if setting is empty, return null
-            if (global::NagiosService.Properties.Settings.Default.processDefinition == null || 
-                global::NagiosService.Properties.Settings.Default.processDefinition.Trim().Length == 0)
+            if (Settings.Default.processDefinition == null || 
+                Settings.Default.processDefinition.Trim().Length == 0)
             {
                 Trace.WriteLineIf(_DebugLevel.TraceVerbose, String.Format("{0}: Processor: No processing definition set.", DateTime.Now));
                 return null;
@@ -25,10 +25,10 @@ namespace NagiosService
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(global::NagiosService.Properties.Settings.Default.processDefinition);
+            doc.Load(Settings.Default.processDefinition);
 
             Trace.WriteLineIf(_DebugLevel.TraceVerbose, String.Format("{0}: Processor: Processing definition {1} loaded.", 
-                DateTime.Now, global::NagiosService.Properties.Settings.Default.processDefinition));
+                DateTime.Now, Settings.Default.processDefinition));
 
             return doc;
         }

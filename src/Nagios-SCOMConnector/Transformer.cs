@@ -11,7 +11,7 @@ namespace NagiosService
         public NagiosAlert transform(ConnectorMonitoringAlert alert)
         {
             NagiosAlert nAlert = new NagiosAlert();
-            nAlert.Service = global::NagiosService.Properties.Settings.Default.NagiosSCOMService;
+            nAlert.Service = Settings.Default.NagiosSCOMService;
 
             String host = alert.MonitoringObjectPath;
             nAlert.Text = alert.Name;
@@ -21,16 +21,16 @@ namespace NagiosService
             switch (alert.Severity)
             {
                 case ManagementPackAlertSeverity.Error:
-                    nAlert.State = global::NagiosService.NagiosAlert.ERROR;
+                    nAlert.State = NagiosAlert.ERROR;
                     break;
                 case ManagementPackAlertSeverity.Warning:
-                    nAlert.State = global::NagiosService.NagiosAlert.WARNING;
+                    nAlert.State = NagiosAlert.WARNING;
                     break;
                 case ManagementPackAlertSeverity.Information:
-                    nAlert.State = global::NagiosService.NagiosAlert.OK;
+                    nAlert.State = NagiosAlert.OK;
                     break;
                 default:
-                    nAlert.State = global::NagiosService.NagiosAlert.UNKNOWN;
+                    nAlert.State = NagiosAlert.UNKNOWN;
                     break;
             }
 
@@ -69,7 +69,7 @@ namespace NagiosService
             {
                 Console.WriteLine("Alert closed: " + alert.ResolutionState.ToString());
                 nAlert.State = NagiosAlert.OK;
-                nAlert.Text = global::NagiosService.Properties.Settings.Default.NagiosOKMessage;
+                nAlert.Text = Settings.Default.NagiosOKMessage;
             }
 
             new Processor().process(alert, ref nAlert);

@@ -164,7 +164,7 @@ namespace NagiosService
                 {
                     Trace.WriteLineIf(_DebugLevel.TraceWarning, String.Format("{0}: Error while getting new alerts from scom: {1}.", DateTime.Now, e.Message));
 
-                    ((MonitoringBase)connector).Reconnect(mg);
+                    connector.Reconnect(mg);
                 }
             }
             else

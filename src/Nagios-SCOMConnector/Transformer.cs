@@ -63,9 +63,7 @@ namespace NagiosService
             nAlert.Host = host;
 
             // check if alert is closed, if yes set state of alert to OK.
-            byte resState = alert.ResolutionState;
-
-            if (resState.ToString().Equals("255"))
+            if (alert.ResolutionState.ToString().Equals("255"))
             {
                 Console.WriteLine("Alert closed: " + alert.ResolutionState.ToString());
                 nAlert.State = NagiosAlert.OK;

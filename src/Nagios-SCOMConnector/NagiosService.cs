@@ -11,7 +11,7 @@ namespace NagiosService
     class NagiosService : ServiceBase
     {
         private int pollingIntervalAlerts = 10000;
-        private int heartBeatTimer = 300000;
+        private int heartBeatMS = 300000;
         private int startupDelayMS = 30 * 1000;
         private int resendAlertsMS = 5 * 60 * 1000; // every five minutes we resend all the open issues.
 
@@ -99,7 +99,7 @@ namespace NagiosService
             chkAlertsTimer = new System.Threading.Timer(chkEventsTask, null, startupDelayMS, pollingIntervalAlerts);
 
             TimerCallback heartBeatTask = new TimerCallback(heartBeat);
-            chkHeartbeatTimer = new System.Threading.Timer(heartBeatTask, null, 5, heartBeatTimer);
+            chkHeartbeatTimer = new System.Threading.Timer(heartBeatTask, null, 5, heartBeatMS);
 
             TimerCallback resendTask = new TimerCallback(resendQueue);
             chkResendTimer = new System.Threading.Timer(resendTask, null, 10000, resendAlertsMS);
